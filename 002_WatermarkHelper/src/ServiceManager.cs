@@ -1,0 +1,59 @@
+using System;
+using System.ServiceProcess;
+
+namespace WatermarkHelper
+{
+    public class ServiceManager
+    {
+        #region Properties
+        private string WatermarkServiceName = "WatermarkService";
+        #endregion
+
+      
+        #region Methods
+        public void StartService()
+        {
+            ServiceController service =  new ServiceController(WatermarkServiceName);
+            try
+            {
+                service.MachineName = "localhost";
+                service.Start();
+                service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0,1,0));
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public ServiceControllerStatus GetServiceStatus()
+        {
+            try
+            {
+                ServiceController service =  new ServiceController(WatermarkServiceName);
+                return service.Status;
+            }
+            catch (Exception)
+            {
+            }
+            return ServiceControllerStatus.Stopped;
+        }
+
+        public void StopService()
+        {
+            ServiceController service = new ServiceController(WatermarkServiceName);
+            try
+            {
+                service.MachineName = "localhost";
+                service.Stop();
+                service.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
+            }
+            catch (Exception)
+            {
+                throw;
+            }
+        }
+
+
+        #endregion
+    } // end of class ServiceManager
+}// end of namespace WatermarkHelper

@@ -546,7 +546,7 @@ namespace WatermarkHelper
                             var directory = new DirectoryInfo(info.DirectoryName);
                             if(directory != null)
                             {
-                                var logs = directory.GetFiles("log*");
+                                var logs = directory.GetFiles("Log*");
                                 if(logs != null && logs.Count() > 5)
                                 {
                                     var oldFiles = logs.OrderByDescending(x => x.Name).Skip(5).ToList();

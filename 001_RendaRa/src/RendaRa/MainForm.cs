@@ -115,6 +115,14 @@ namespace RendaRa
 
         private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
         {
+            // Only a new screen size needs a new overlay; it covers the screen as it was built.
+            Rectangle bounds = Screen.PrimaryScreen.Bounds;
+            if (bounds.Width != widths || bounds.Height != heights)
+            {
+                widths = bounds.Width;
+                heights = bounds.Height;
+                this.ShowDialog(true);
+            }
         }
         /*Method berguna untuk manage apakah menampikan watermark formlain disaat citrix session yg tidak active */
         public void ShowDialog(bool isShow)

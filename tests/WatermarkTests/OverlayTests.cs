@@ -30,7 +30,7 @@ namespace WatermarkTests
                 ShowImage = imagePath != null,
                 WatermarkImagePath = imagePath,
                 AspectRatio = true,
-                ContentAlignment = ContentAlignment.BottomRight,
+                ContentAlignment = ContentAlignment.BottomCenter,
                 TextInfo = new TextProperties() { WatermarkText = "Watermark", FontName = "DejaVu Sans", FontSize = 20, FontStyle = WatermarkHelper.FontStyle.Bold, Color = "Red", Position = position },
             };
         }
@@ -51,22 +51,21 @@ namespace WatermarkTests
             }
         }
 
-        private static int Count(int[] pixels, Color color, Func<Point, bool> where)
+        /// <summary>
+        /// Where the drawing has the color.
+        /// </summary>
+        private static Point[] Find(int[] pixels, Color color)
         {
             int width = Screen.PrimaryScreen.Bounds.Width;
-            return Enumerable.Range(0, pixels.Length).Count(i => pixels[i] == color.ToArgb() && where(new Point(i % width, i / width)));
+            return Enumerable.Range(0, pixels.Length).Where(i => pixels[i] == color.ToArgb()).Select(i => new Point(i % width, i / width)).ToArray();
         }
 
         /// <summary>
-        /// The smallest rectangle that holds every pixel of the color.
+        /// The smallest rectangle that holds all the points.
         /// </summary>
-        private static Rectangle Area(int[] pixels, Color color)
+        private static Rectangle Area(Point[] points)
         {
-            int width = Screen.PrimaryScreen.Bounds.Width;
-            int[] found = Enumerable.Range(0, pixels.Length).Where(i => pixels[i] == color.ToArgb()).ToArray();
-            int left = found.Min(i => i % width);
-            int top = found.Min(i => i / width);
-            return Rectangle.FromLTRB(left, top, found.Max(i => i % width) + 1, found.Max(i => i / width) + 1);
+            return Rectangle.FromLTRB(points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X) + 1, points.Max(p => p.Y) + 1);
         }
 
         [Fact]
@@ -85,12 +84,12 @@ namespace WatermarkTests
                     Assert.Equal(0.5, form.Opacity);
                     Assert.Equal(0x20, GetWindowLong(form.Handle, -20) & 0x20);
 
-                    // Bottom right in each of the tiles x tiles cells.
+                    // Bottom center in each of the tiles x tiles cells.
                     Size cell = new Size(screen.Width / tiles, screen.Height / tiles);
-                    Rectangle[] blocks = Enumerable.Range(0, tiles * tiles).Select(i => new Rectangle((i % tiles + 1) * cell.Width - 300, (i / tiles + 1) * cell.Height - 200, 300, 200)).ToArray();
-                    int[] pixels = Draw(form);
-                    Assert.All(blocks, block => Assert.NotEqual(0, Count(pixels, Color.Red, p => block.Contains(p))));
-                    Assert.Equal(0, Count(pixels, Color.Red, p => !blocks.Any(block => block.Contains(p))));
+                    Rectangle[] blocks = Enumerable.Range(0, tiles * tiles).Select(i => new Rectangle(i % tiles * cell.Width + (cell.Width - 300) / 2, (i / tiles + 1) * cell.Height - 200, 300, 200)).ToArray();
+                    Point[] text = Find(Draw(form), Color.Red);
+                    Assert.All(blocks, block => Assert.Contains(text, block.Contains));
+                    Assert.Empty(text.Where(p => !blocks.Any(block => block.Contains(p))));
                 }
             }
         }
@@ -113,8 +112,8 @@ namespace WatermarkTests
                 using (Form1 form = new Form1())
                 {
                     int[] pixels = Draw(form);
-                    Rectangle text = Area(pixels, Color.Red);
-                    Rectangle image = Area(pixels, Color.Blue);
+                    Rectangle text = Area(Find(pixels, Color.Red));
+                    Rectangle image = Area(Find(pixels, Color.Blue));
                     Assert.True(position == TextPosition.Top ? text.Bottom <= image.Top : image.Bottom <= text.Top);
                     // Scaled up from 40 x 20 into the room that the text leaves, proportions kept.
                     Assert.InRange(image.Height, 100, 200 - text.Height);

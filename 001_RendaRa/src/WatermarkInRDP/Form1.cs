@@ -83,7 +83,7 @@ namespace WatermarkInRDP
                     }
                     RectangleF imageRect = new RectangleF(-imageSize.Width / 2, imageTop + (block.Height - textSize.Height - imageSize.Height) / 2, imageSize.Width, imageSize.Height);
 
-                    int tiles = Math.Max(1, this.settings.NoOfSqaureOfTiles);
+                    int tiles = this.settings.NoOfSqaureOfTiles;
                     SizeF cell = new SizeF((float)this.ClientSize.Width / tiles, (float)this.ClientSize.Height / tiles);
                     // The alignments run left to right, then top to bottom, so the index gives the
                     // block's column and row in its cell.

@@ -13,15 +13,19 @@ namespace WatermarkHelper
         #region Methods
         public void StartService()
         {
-            ServiceController service =  new ServiceController(WatermarkServiceName);
-            try
+            using (ServiceController service =  new ServiceController(WatermarkServiceName))
             {
-                service.MachineName = "localhost";
-                service.Start();
-                service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0,1,0));
-            }
-            catch (Exception)
-            {
+                try
+                {
+                    service.MachineName = "localhost";
+                    service.Start();
+                    service.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0,1,0));
+                }
+                catch (Exception)
+                {
+                    // The caller must learn that the service did not start.
+                    throw;
+                }
             }
         }
 
@@ -29,8 +33,10 @@ namespace WatermarkHelper
         {
             try
             {
-                ServiceController service =  new ServiceController(WatermarkServiceName);
-                return service.Status;
+                using (ServiceController service =  new ServiceController(WatermarkServiceName))
+                {
+                    return service.Status;
+                }
             }
             catch (Exception)
             {
@@ -40,16 +46,18 @@ namespace WatermarkHelper
 
         public void StopService()
         {
-            ServiceController service = new ServiceController(WatermarkServiceName);
-            try
+            using (ServiceController service = new ServiceController(WatermarkServiceName))
             {
-                service.MachineName = "localhost";
-                service.Stop();
-                service.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
-            }
-            catch (Exception)
-            {
-                throw;
+                try
+                {
+                    service.MachineName = "localhost";
+                    service.Stop();
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 1, 0));
+                }
+                catch (Exception)
+                {
+                    throw;
+                }
             }
         }
 

@@ -124,9 +124,10 @@ namespace WatermarkTests
         }
 
         [Fact]
-        public void ServiceIsStoppedWhenItCannotBeReached()
+        public void ServiceIsStoppedAndFailsToStartWhenItCannotBeReached()
         {
             Assert.Equal(ServiceControllerStatus.Stopped, new ServiceManager().GetServiceStatus());
+            Assert.ThrowsAny<Exception>(() => new ServiceManager().StartService());
         }
 
         [Fact]

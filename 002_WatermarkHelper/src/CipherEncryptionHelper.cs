@@ -203,8 +203,10 @@ namespace WatermarkHelper
                 using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
                 {
                     fs.Position = 0;
-                    System.Security.Cryptography.HashAlgorithm hashAlg = new System.Security.Cryptography.SHA256CryptoServiceProvider();
-                    hashString = hashAlg.ComputeHash(fs);
+                    using (System.Security.Cryptography.HashAlgorithm hashAlg = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+                    {
+                        hashString = hashAlg.ComputeHash(fs);
+                    }
                     fs.Close();
                 }
             }
@@ -223,8 +225,10 @@ namespace WatermarkHelper
                 using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
                 {
                     fs.Position = 0;
-                    System.Security.Cryptography.HashAlgorithm hashAlg = new System.Security.Cryptography.SHA256CryptoServiceProvider();
-                    hashString = hashAlg.ComputeHash(fs);
+                    using (System.Security.Cryptography.HashAlgorithm hashAlg = new System.Security.Cryptography.SHA256CryptoServiceProvider())
+                    {
+                        hashString = hashAlg.ComputeHash(fs);
+                    }
                     fs.Close();
                 }
             }

@@ -184,11 +184,13 @@ namespace WatermarkHelper
         {
             try
             {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                if (chkStartUp)
-                    rk.SetValue(Helper.ApplicationEXEName, GetEXEPath);
-                else
-                    rk.DeleteValue(Helper.ApplicationEXEName, false);
+                using (RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                {
+                    if (chkStartUp)
+                        rk.SetValue(Helper.ApplicationEXEName, GetEXEPath);
+                    else
+                        rk.DeleteValue(Helper.ApplicationEXEName, false);
+                }
             }
             catch (Exception ex)
             {
@@ -204,11 +206,13 @@ namespace WatermarkHelper
         {
             try
             {
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-                if (chkStartUp)
-                    rk.SetValue(Helper.ApplicationEXEName, GetEXEPath);
-                else
-                    rk.DeleteValue(Helper.ApplicationEXEName, false);
+                using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
+                {
+                    if (chkStartUp)
+                        rk.SetValue(Helper.ApplicationEXEName, GetEXEPath);
+                    else
+                        rk.DeleteValue(Helper.ApplicationEXEName, false);
+                }
             }
             catch (Exception ex)
             {
@@ -469,11 +473,15 @@ namespace WatermarkHelper
             try
             {
                 System.Reflection.Assembly myAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-                Stream myStream = myAssembly.GetManifestResourceStream("WatermarkHelper.Resources.Logo.png");
-                if (myStream != null)
+                using (Stream myStream = myAssembly.GetManifestResourceStream("WatermarkHelper.Resources.Logo.png"))
                 {
-                    Bitmap b = new Bitmap(myStream);
-                    b.Save(path);
+                    if (myStream != null)
+                    {
+                        using (Bitmap b = new Bitmap(myStream))
+                        {
+                            b.Save(path);
+                        }
+                    }
                 }
             }
             catch (Exception ex)

@@ -92,7 +92,7 @@ namespace RendaRa
             else if (e.Reason == SessionSwitchReason.SessionUnlock)
             {
                 //Subscribt event display change when this session is active
-                SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+                Subscribe(true);
             }
         }
 
@@ -128,7 +128,8 @@ namespace RendaRa
         public void ShowDialog(bool isShow)
         {
             this.helper.WriteLog("ShowDialog");
-            this.Subscribe(true);
+            // Display-change notices follow the overlay: a call that only closes it stops them.
+            this.Subscribe(isShow);
             // Any earlier overlay is closed first, so at most one overlay is open; with isShow
             // false the call only closes.
             if (form != null)

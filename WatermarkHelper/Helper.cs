@@ -81,8 +81,7 @@ namespace WatermarkHelper
         {
             get
             {
-                string _ApplicaitonDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                return _ApplicaitonDirectory;
+                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             }
         }
 
@@ -133,9 +132,7 @@ namespace WatermarkHelper
         {
             get
             {
-                string _directory = GetDirectory;
-                _directory = System.IO.Path.Combine(_directory, ConfigFileName);
-                return _directory;
+                return System.IO.Path.Combine(GetDirectory, ConfigFileName);
             }
         }
 
@@ -143,9 +140,7 @@ namespace WatermarkHelper
         {
             get
             {
-                string dir = AppliactionDirectory;
-                dir = Path.Combine(dir, ApplicationEXEName);
-                return new Uri(dir).LocalPath;
+                return new Uri(Path.Combine(AppliactionDirectory, ApplicationEXEName)).LocalPath;
             }
         }
 
@@ -291,8 +286,7 @@ namespace WatermarkHelper
         {
             try
             {
-                string username = WindowsIdentity.GetCurrent().Name;
-                return username;
+                return WindowsIdentity.GetCurrent().Name;
             }
             catch 
             {
@@ -357,10 +351,10 @@ namespace WatermarkHelper
                 {
                     using (FileStream fs = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read))
                     {
-                        int t_pos = (int)fs.Length;
-                        byte[] bytes = new byte[t_pos];
+                        int length = (int)fs.Length;
+                        byte[] bytes = new byte[length];
                         int r = 0; int n;
-                        while ((n = fs.Read(bytes, r, t_pos - r)) > 0)
+                        while ((n = fs.Read(bytes, r, length - r)) > 0)
                         {
                             r += n;
                         }
@@ -527,9 +521,7 @@ namespace WatermarkHelper
             try
             {
                 string userName = GetCurrentUserName();
-                DateTime d = DateTime.Now;
-                string dateTimeStr = d.ToString();
-                var log = $"[{ dateTimeStr}] [{userName}] {msg}";
+                var log = $"[{DateTime.Now}] [{userName}] {msg}";
                 string logpath = System.IO.Path.Combine(CommmonDirectory, "Log.txt");
 
                 using (StreamWriter w = new StreamWriter(logpath, true))

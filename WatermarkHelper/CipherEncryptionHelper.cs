@@ -152,21 +152,21 @@ namespace WatermarkHelper
 
         public static byte[] GetMD5Sum(string FilePath)
         {
-            byte[] hashString = null;
+            byte[] hash = null;
             try
             {
                 using (var md5 = System.Security.Cryptography.MD5.Create())
                 {
                     using (var stream = System.IO.File.OpenRead(FilePath))
                     {
-                        hashString = md5.ComputeHash(stream);
+                        hash = md5.ComputeHash(stream);
                     }
                 }
             }
             catch
             {
             }
-            return hashString;
+            return hash;
         }
 
         public static string GetHash(String phrase)
@@ -197,7 +197,7 @@ namespace WatermarkHelper
 
         public static byte[] GetSHA256Sum(string FilePath)
         {
-            byte[] hashString = null;
+            byte[] hash = null;
             try
             {
                 using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
@@ -205,7 +205,7 @@ namespace WatermarkHelper
                     fs.Position = 0;
                     using (System.Security.Cryptography.HashAlgorithm hashAlg = new System.Security.Cryptography.SHA256CryptoServiceProvider())
                     {
-                        hashString = hashAlg.ComputeHash(fs);
+                        hash = hashAlg.ComputeHash(fs);
                     }
                     fs.Close();
                 }
@@ -214,12 +214,12 @@ namespace WatermarkHelper
             {
                 throw e;
             }
-            return hashString;
+            return hash;
         }
 
         public static string GetSHA256SumStr(string FilePath)
         {
-            byte[] hashString = null;
+            byte[] hash = null;
             try
             {
                 using (System.IO.FileStream fs = new System.IO.FileStream(FilePath, System.IO.FileMode.Open))
@@ -227,7 +227,7 @@ namespace WatermarkHelper
                     fs.Position = 0;
                     using (System.Security.Cryptography.HashAlgorithm hashAlg = new System.Security.Cryptography.SHA256CryptoServiceProvider())
                     {
-                        hashString = hashAlg.ComputeHash(fs);
+                        hash = hashAlg.ComputeHash(fs);
                     }
                     fs.Close();
                 }
@@ -236,7 +236,7 @@ namespace WatermarkHelper
             {
                 throw e;
             }
-            return ByteArrayToHexString(hashString);
+            return ByteArrayToHexString(hash);
         }
 
         public static string Encrypt(string dataToEncrypt)
@@ -350,4 +350,4 @@ namespace WatermarkHelper
         }
     }// end of class CipherEncryptionHelper
 
-}// done
+}// end of namespace WatermarkHelper

@@ -9,14 +9,14 @@ namespace RendaRa
     {
         WatermarkInRDP.Form1 form;
         private WatermarkHelper.Helper helper = new WatermarkHelper.Helper();
-        int widths;
-        int heights;
+        int screenWidth;
+        int screenHeight;
         private bool mSubscribed;
 
         public MainForm()
         {
-            widths = Screen.PrimaryScreen.Bounds.Width;
-            heights = Screen.PrimaryScreen.Bounds.Height;
+            screenWidth = Screen.PrimaryScreen.Bounds.Width;
+            screenHeight = Screen.PrimaryScreen.Bounds.Height;
             InitializeComponent();
             this.Opacity = 0;
             this.SuspendLayout();
@@ -39,8 +39,7 @@ namespace RendaRa
             this.TopMost = true;
             // Reading Handle forces the native window to exist before the form is shown, so the
             // extended-style call has a real window to change.
-            IntPtr zOrdr = this.Handle;
-            WatermarkInRDP.WindowsServices.SetWindowExTransparent(zOrdr);
+            WatermarkInRDP.WindowsServices.SetWindowExTransparent(this.Handle);
             this.TopMost = true;
             // Pixels in the back color become see-through.
             this.TransparencyKey = this.BackColor;
@@ -117,10 +116,10 @@ namespace RendaRa
         {
             // Only a new screen size needs a new overlay; it covers the screen as it was built.
             Rectangle bounds = Screen.PrimaryScreen.Bounds;
-            if (bounds.Width != widths || bounds.Height != heights)
+            if (bounds.Width != screenWidth || bounds.Height != screenHeight)
             {
-                widths = bounds.Width;
-                heights = bounds.Height;
+                screenWidth = bounds.Width;
+                screenHeight = bounds.Height;
                 this.ShowDialog(true);
             }
         }

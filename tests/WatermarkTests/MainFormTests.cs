@@ -69,11 +69,11 @@ namespace WatermarkTests
             this.Raise("SystemEvents_DisplaySettingsChanged", EventArgs.Empty);
             Assert.Same(overlay, Overlays().Single());
 
-            FieldInfo widths = typeof(MainForm).GetField("widths", BindingFlags.NonPublic | BindingFlags.Instance);
-            widths.SetValue(this.host, 640);
+            FieldInfo screenWidth = typeof(MainForm).GetField("screenWidth", BindingFlags.NonPublic | BindingFlags.Instance);
+            screenWidth.SetValue(this.host, 640);
             this.Raise("SystemEvents_DisplaySettingsChanged", EventArgs.Empty);
             Assert.NotSame(overlay, Overlays().Single());
-            Assert.Equal(Screen.PrimaryScreen.Bounds.Width, widths.GetValue(this.host));
+            Assert.Equal(Screen.PrimaryScreen.Bounds.Width, screenWidth.GetValue(this.host));
         }
     }
 }
